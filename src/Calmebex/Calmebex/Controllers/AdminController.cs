@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using Calmebex.Models;
+using System.IO;
+
+namespace Calmebex.Controllers
+{
+    public class AdminController : Controller
+    {
+        public ActionResult Index()
+        {
+            return View();
+        }
+        public ActionResult Add()
+        {
+            return View();
+        }
+        public ActionResult AddGuest(user us)
+        {
+            CalmebexDataContext bdc=new CalmebexDataContext();
+            
+                for (int i = 0; i < Request.Files.Count; i++)
+                {
+                    var file = Request.Files[i];
+                    var fileName = "~/Content/";
+                    string newFileName = "img_" + i.ToString();
+                    var originalfile = System.IO.Path.GetFileName(file.FileName);
+                    var v = originalfile.ToString();
+
+                    var type = v.Split('.');
+                    newFileName = newFileName + '.' + type[1];
+                    file.SaveAs(Server.MapPath(fileName + newFileName));
+                    us.path = (fileName + newFileName);
+                }
+            
+            
+            
+            if (us.firstname != null && us.lastname != null && us.email != null && us.address != null && us.cnic != null && us.sex != null && us.password != null)
+            {
+                if (us.mobile.ToString() != null)
+                {
+                    bdc.users.InsertOnSubmit(us);
+                    bdc.SubmitChanges();
+
+
+                    Session["Id"] = us.Id;
+
+                    return RedirectToAction("Index");
+                }
+            }
+            return RedirectToAction("Add");
+        }
+        public ActionResult update_Guest(user us)
+        {
+            CalmebexDataContext bdc = new CalmebexDataContext();
+            if (us.firstname != null && us.lastname != null && us.email != null && us.address != null && us.cnic != null )
+            {
+                if (us.mobile.ToString() != null)
+                {
+                    var result_User = bdc.users.First(x => x.Id == us.Id);
+                    result_User.firstname = us.firstname;
+                    result_User.lastname = us.lastname;
+                    result_User.email = us.email;
+                    result_User.address = us.address;
+                    result_User.mobile = us.mobile;
+                    result_User.cnic = us.cnic;
+
+                    bdc.SubmitChanges();
+                    TempData["notice"] = "Guest is  successfully Updated.";
+                    return RedirectToAction("Index");
+                }
+            }
+
+
+            TempData["notice"] = "Guest is  successfully Updated.";
+
+            return RedirectToAction("Update");
+        }
+        public ActionResult Delete()
+        {
+            return View();
+        }
+        public ActionResult Update()
+        {
+            return View();
+        }
+        public JsonResult SearchResult(string firstname)
+        {
+            CalmebexDataContext bdc = new CalmebexDataContext();
+            
+            List<user> list = bdc.users.ToList();
+            string ID = firstname.ToString().Trim();
+            user Nm = new user();
+            foreach (var t in list)
+            {
+                if (t.firstname == firstname || t.firstname==ID)
+                {
+                    Nm = t;
+                    return Json(Nm,JsonRequestBehavior.AllowGet);
+                }
+
+                TempData["notice"] = "Guest doesnt exists or deleted";
+            }
+            return null;
+        }
+        public ActionResult Search()
+        {
+
+            return View();
+        }
+        public ActionResult View_Guest()
+        {
+            
+            CalmebexDataContext bdc = new CalmebexDataContext();
+            
+            List<user> list = bdc.users.ToList();
+
+            return View(list);
+            
+        }
+        public ActionResult DeleteGuest(string firstname)
+        {
+            CalmebexDataContext bdc = new CalmebexDataContext();
+            List<user> list = bdc.users.ToList();
+            string ID = firstname.ToString().Trim();
+            user Nm = new user();
+            foreach (var t in list)
+            {
+                if (t.firstname == firstname || t.firstname == ID)
+                {
+                    Nm = t;
+                    ViewBag.firstname = t.firstname;
+                    ViewBag.lastname = t.lastname;
+                    
+                    TempData["notice"] = "Guest is successfully deleted";
+                    break;
+                }
+
+                TempData["notice"] = "Guest is not successfully deleted.";
+           
+
+            }
+           
+            bdc.users.DeleteOnSubmit(Nm);
+            bdc.SubmitChanges();
+            return RedirectToAction("View_Guest");
+        }
+        public ActionResult UpdateGuest(string firstname)
+        {
+            CalmebexDataContext bdc = new CalmebexDataContext();
+            user Nm = new user();
+            List<user> list = bdc.users.ToList();
+            var result = firstname.Split(' ');
+            Nm.firstname = result[0];
+            Nm.lastname = result[1];
+            Nm.email = result[3];
+            Nm.address = result[4];
+            Nm.mobile = int.Parse(result[5]);
+            Nm.cnic = result[6];
+            if (Nm.firstname != null && Nm.lastname != null && Nm.email != null && Nm.address != null && Nm.cnic != null)
+            {
+                if (Nm.mobile.ToString() != null)
+                {
+                    foreach (var t in list)
+                    {
+                        if (t.firstname == Nm.firstname)
+                        {
+
+
+                            ViewBag.Id = t.Id;
+
+                            
+                        }
+
+                    }
+                    ViewBag.firstname = result[0];
+                    ViewBag.lastname = result[1];
+                   
+                    ViewBag.address = result[4];
+                    ViewBag.email = result[3];
+                    ViewBag.mobile = result[5];
+                    ViewBag.cnic = result[6];
+                    
+                    
+
+                    return View("Update",ViewBag);
+                }
+            }
+          
+           return RedirectToAction("View_Guest");
+        }
+    }
+}
