@@ -1,0 +1,1 @@
+<%@ Application Inherits="Calmebex.MvcApplication" Language="C#" %>
