@@ -55,6 +55,7 @@ namespace System.Data.Linq
         readonly DataContext context;
         readonly string name = typeof(T).GetCustomAttribute<TableAttribute>().Name;
         readonly PropertyInfo[] columns = typeof(T).GetProperties().Where(p => p.IsDefined(typeof(ColumnAttribute))).ToArray();
+        readonly PropertyInfo[] inserted;
         readonly PropertyInfo key;
         readonly List<T> inserts = new List<T>(), deletes = new List<T>();
         Dictionary<T, object[]> loaded;
@@ -63,6 +64,7 @@ namespace System.Data.Linq
         {
             this.context = context;
             key = columns.First(p => p.GetCustomAttribute<ColumnAttribute>().IsPrimaryKey);
+            inserted = columns.Where(c => !c.GetCustomAttribute<ColumnAttribute>().IsDbGenerated).ToArray();
         }
 
         public void InsertOnSubmit(T entity) { inserts.Add(entity); }
@@ -91,10 +93,9 @@ namespace System.Data.Linq
         {
             foreach (var entity in inserts)
             {
-                var set = columns.Where(c => !c.GetCustomAttribute<ColumnAttribute>().IsDbGenerated).ToArray();
-                var insert = Command(connection, "INSERT INTO " + name + " (" + string.Join(",", set.Select(c => c.Name)) + ") VALUES (" + string.Join(",", set.Select(c => "@" + c.Name)) + ")", entity, set);
+                var insert = Command(connection, "INSERT INTO " + name + " (" + string.Join(",", inserted.Select(c => c.Name)) + ") VALUES (" + string.Join(",", inserted.Select(c => "@" + c.Name)) + ")", entity, inserted);
                 insert.ExecuteNonQuery();
-                if (key.GetCustomAttribute<ColumnAttribute>().IsDbGenerated) key.SetValue(entity, Convert.ChangeType(insert.LastInsertedId, key.PropertyType));
+                if (!inserted.Contains(key)) key.SetValue(entity, Convert.ChangeType(insert.LastInsertedId, key.PropertyType));
             }
             foreach (var entity in deletes)
                 Command(connection, "DELETE FROM " + name + " WHERE " + key.Name + "=@" + key.Name, entity, key).ExecuteNonQuery();
