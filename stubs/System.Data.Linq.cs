@@ -68,7 +68,11 @@ namespace System.Data.Linq
         }
 
         public void InsertOnSubmit(T entity) { inserts.Add(entity); }
-        public void DeleteOnSubmit(T entity) { deletes.Add(entity); }
+        public void DeleteOnSubmit(T entity)
+        {
+            if (loaded == null || !loaded.ContainsKey(entity)) throw new InvalidOperationException("Cannot remove an entity that has not been attached.");
+            deletes.Add(entity);
+        }
 
         public IEnumerator<T> GetEnumerator()
         {

@@ -14,34 +14,40 @@ public class CalmebexTests
     static Task<HttpResponseMessage> Post(HttpClient client, string path, params (string, string)[] fields) =>
         client.PostAsync(path, new FormUrlEncodedContent(fields.Select(f => KeyValuePair.Create(f.Item1, f.Item2))));
 
-    Task<HttpResponseMessage> AddGuest(string email, string photo = "photo")
+    async Task<HttpResponseMessage> AddGuest(string email, string photo = "photo", string file = "photo.png")
     {
+        await SignUp(firstname: "Admin");
+        await LogIn("admin@hotel.example", "admin");
         var form = new MultipartFormDataContent();
-        foreach (var (field, value) in new[] { ("firstname", name), ("lastname", "Lee"), ("email", email), ("password", "pw"), ("address", "Town"), ("mobile", "123"), ("cnic", "42"), ("sex", "F") })
+        foreach (var (field, value) in new[] { ("firstname", name), ("lastname", "Lee"), ("email", email), ("password", "pw"), ("address", "Old Town"), ("mobile", "123"), ("cnic", "42"), ("sex", "F") })
             form.Add(new StringContent(value), field);
-        form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(photo)), "photo", "photo.png");
-        return client.PostAsync("Admin/AddGuest", form);
+        form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(photo)), "photo", file);
+        return await client.PostAsync("Admin/AddGuest", form);
     }
 
     Task<string> Search() => client.GetStringAsync("Admin/SearchResult?firstname=" + name);
 
-    Task<HttpResponseMessage> SignUp(string lastname = "Lee") =>
-        Post(client, "Home/successfulsignup", ("firstname", name), ("lastname", lastname), ("email", name + "@x.org"), ("password", "pw"), ("address", "Town"), ("mobile", "123"), ("cnic", "42"), ("sex", "F"));
+    Task<HttpResponseMessage> SignUp(string lastname = "Lee", string firstname = null) =>
+        Post(client, "Home/successfulsignup", ("firstname", firstname ?? name), ("lastname", lastname), ("email", name + "@x.org"), ("password", "pw"), ("address", "Town"), ("mobile", "123"), ("cnic", "42"), ("sex", "F"));
 
     Task<HttpResponseMessage> LogIn(string email, string password) => Post(client, "Home/successfullogin", ("email", email), ("password", password));
 
     Task<HttpResponseMessage> Book(string from, string to) => Post(client, "Home/bookroom", ("room_id", "Room No. 2"), ("date_f", from), ("date_t", to));
 
     [Fact]
-    public async Task AddGuest_saves_photo_and_SearchResult_returns_guest()
+    public async Task AddGuest_saves_photo_and_SearchResult_returns_guest_to_admin_only()
     {
-        var response = await AddGuest("a@x.org", name);
+        var response = await AddGuest("a@x.org", name, "my.photo.png");
         Assert.EndsWith("/Admin", response.Headers.Location.ToString());
         var guest = JsonDocument.Parse(await Search()).RootElement;
         Assert.Equal("a@x.org", guest.GetProperty("email").GetString());
         Assert.Equal(123, guest.GetProperty("mobile").GetInt32());
-        Assert.Equal("~/Content/img_0.png", guest.GetProperty("path").GetString());
-        Assert.Equal(name, await client.GetStringAsync("Content/img_0.png"));
+        var path = guest.GetProperty("path").GetString();
+        Assert.Matches(@"^~/Content/img_\w+\.png$", path);
+        await AddGuest("b@x.org");
+        Assert.Equal(name, await client.GetStringAsync(path.Substring(2)));
+        Assert.EndsWith("/Admin", (await AddGuest("c@x.org", file: "photo")).Headers.Location.ToString());
+        Assert.EndsWith("/Home/login", (await NewClient().GetAsync("Admin/SearchResult?firstname=" + name)).Headers.Location.ToString());
     }
 
     [Fact]
@@ -51,6 +57,9 @@ public class CalmebexTests
         var id = JsonDocument.Parse(await Search()).RootElement.GetProperty("Id").GetInt32();
         await Post(client, "Admin/update_Guest", ("Id", id.ToString()), ("firstname", name), ("lastname", "Lee"), ("email", "b@x.org"), ("address", "Town"), ("mobile", "123"), ("cnic", "42"));
         Assert.Contains("\"email\":\"b@x.org\"", await Search());
+        var failed = await Post(client, "Admin/update_Guest", ("firstname", name), ("lastname", "Lee"), ("email", "c@x.org"), ("address", "Town"), ("mobile", "123"), ("cnic", "42"));
+        Assert.EndsWith("/Admin/Update", failed.Headers.Location.ToString());
+        Assert.Contains("Guest is not successfully Updated.", await client.GetStringAsync("Admin/Update"));
     }
 
     [Fact]
@@ -59,6 +68,8 @@ public class CalmebexTests
         await AddGuest("a@x.org");
         await client.GetAsync("Admin/DeleteGuest?firstname=" + name);
         Assert.Equal("", await Search());
+        Assert.EndsWith("/Admin/View_Guest", (await client.GetAsync("Admin/DeleteGuest?firstname=" + name)).Headers.Location.ToString());
+        Assert.Contains("Guest is not successfully deleted.", await client.GetStringAsync("Admin/View_Guest"));
     }
 
     [Fact]
@@ -122,11 +133,11 @@ public class CalmebexTests
         var year = Random.Shared.Next(2100, 9000);
         await SignUp();
         await LogIn(name + "@x.org", "pw");
-        await Book($"10/01/{year}", $"12/01/{year}");
+        await Book($"30/01/{year}", $"02/02/{year}");
         var page = await client.GetStringAsync("Home/book");
         Assert.Contains("Room No. 2 is successfully booked", page);
-        Assert.Contains("Your total bill is200", page);
-        await Book($"11/01/{year}", $"13/01/{year}");
+        Assert.Contains("Your total bill is300", page);
+        await Book($"01/02/{year}", $"03/02/{year}");
         Assert.Contains("Room is already booked.", await client.GetStringAsync("Home/book"));
     }
 
@@ -151,7 +162,7 @@ public class CalmebexTests
         await AddGuest("a@x.org");
         var id = JsonDocument.Parse(await Search()).RootElement.GetProperty("Id").GetInt32();
         var row = System.Text.RegularExpressions.Regex.Match(await client.GetStringAsync("Admin/View_Guest"),
-            $@"(?s)src=""/Content/img_0.png""[^<]*</td>\s*<td>{name} Lee</td>.*?href=""([^""]+)"">Update<");
+            $@"(?s)src=""/Content/img_\w+.png""[^<]*</td>\s*<td>{name} Lee</td>.*?href=""([^""]+)"">Update<");
         Assert.True(row.Success);
         var form = await client.GetStringAsync(row.Groups[1].Value);
         foreach (var value in new[] { $@"name=""Id"" value=""{id}""", $@"value=""{name}""", @"value=""a@x.org""", @"value=""123""" })

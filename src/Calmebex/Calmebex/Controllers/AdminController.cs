@@ -10,6 +10,10 @@ namespace Calmebex.Controllers
 {
     public class AdminController : Controller
     {
+        protected override void OnActionExecuting(ActionExecutingContext filterContext)
+        {
+            if (!Equals(Session["check"], 2)) filterContext.Result = RedirectToAction("login", "Home");
+        }
         public ActionResult Index()
         {
             return View();
@@ -26,12 +30,13 @@ namespace Calmebex.Controllers
                 {
                     var file = Request.Files[i];
                     var fileName = "~/Content/";
-                    string newFileName = "img_" + i.ToString();
+                    string newFileName = "img_" + Guid.NewGuid().ToString("N");
                     var originalfile = System.IO.Path.GetFileName(file.FileName);
                     var v = originalfile.ToString();
 
-                    var type = v.Split('.');
-                    newFileName = newFileName + '.' + type[1];
+                    var type = Path.GetExtension(v);
+                    if (!new[] { ".png", ".jpg", ".jpeg", ".gif" }.Contains(type.ToLower())) continue;
+                    newFileName = newFileName + type;
                     file.SaveAs(Server.MapPath(fileName + newFileName));
                     us.path = (fileName + newFileName);
                 }
@@ -58,7 +63,7 @@ namespace Calmebex.Controllers
             CalmebexDataContext bdc = new CalmebexDataContext();
             if (us.firstname != null && us.lastname != null && us.email != null && us.address != null && us.cnic != null )
             {
-                if (us.mobile.ToString() != null)
+                if (us.mobile.ToString() != null && bdc.users.Any(x => x.Id == us.Id))
                 {
                     var result_User = bdc.users.First(x => x.Id == us.Id);
                     result_User.firstname = us.firstname;
@@ -75,7 +80,7 @@ namespace Calmebex.Controllers
             }
 
 
-            TempData["notice"] = "Guest is  successfully Updated.";
+            TempData["notice"] = "Guest is not successfully Updated.";
 
             return RedirectToAction("Update");
         }
@@ -144,7 +149,10 @@ namespace Calmebex.Controllers
 
             }
            
-            bdc.users.DeleteOnSubmit(Nm);
+            if (Nm.Id != 0)
+            {
+                bdc.users.DeleteOnSubmit(Nm);
+            }
             bdc.SubmitChanges();
             return RedirectToAction("View_Guest");
         }
@@ -153,7 +161,7 @@ namespace Calmebex.Controllers
             CalmebexDataContext bdc = new CalmebexDataContext();
             user Nm = new user();
             List<user> list = bdc.users.ToList();
-            var result = firstname.Split(' ');
+            var result = firstname.Split('|');
             Nm.firstname = result[0];
             Nm.lastname = result[1];
             Nm.email = result[3];

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Web;
 using System.Web.Mvc;
@@ -150,7 +151,7 @@ namespace Calmebex.Controllers
                     price = rum.price;
                 }
             }
-            int billfrom = int.Parse(sparts1[0]) - int.Parse(sparts[0]) +(30) * (int.Parse(sparts1[1]) - int.Parse(sparts[1])) + (365) * (int.Parse(sparts1[2]) - int.Parse(sparts[2]));
+            int billfrom = (re.date_t - re.date_f).Days;
              if(billfrom==0)
             {
                 billfrom = 1;
@@ -212,10 +213,10 @@ namespace Calmebex.Controllers
                     return View ("profile", ViewBag);
                 }
                
-                else if((us.email== "admin@hotel.example" )&& (us.password == "admin"))
+                else if((us.email== ConfigurationManager.AppSettings["AdminEmail"] )&& (us.password == ConfigurationManager.AppSettings["AdminPassword"]))
                 {
                     Session["check"] = 2;
-                    Session["email"] = "admin@hotel.example";
+                    Session["email"] = ConfigurationManager.AppSettings["AdminEmail"];
                     return View("~/Views/Admin/Index.cshtml"); 
                 }  
                 else
