@@ -31,10 +31,9 @@ namespace Calmebex.Controllers
                     var file = Request.Files[i];
                     var fileName = "~/Content/";
                     string newFileName = "img_" + Guid.NewGuid().ToString("N");
-                    var originalfile = System.IO.Path.GetFileName(file.FileName);
-                    var v = originalfile.ToString();
+                    var originalfile = Path.GetFileName(file.FileName);
 
-                    var type = Path.GetExtension(v);
+                    var type = Path.GetExtension(originalfile);
                     if (!new[] { ".png", ".jpg", ".jpeg", ".gif" }.Contains(type.ToLower())) continue;
                     newFileName = newFileName + type;
                     file.SaveAs(Server.MapPath(fileName + newFileName));
@@ -97,7 +96,7 @@ namespace Calmebex.Controllers
             CalmebexDataContext bdc = new CalmebexDataContext();
             
             List<user> list = bdc.users.ToList();
-            string ID = firstname.ToString().Trim();
+            string ID = firstname.Trim();
             user Nm = new user();
             foreach (var t in list)
             {
@@ -130,7 +129,7 @@ namespace Calmebex.Controllers
         {
             CalmebexDataContext bdc = new CalmebexDataContext();
             List<user> list = bdc.users.ToList();
-            string ID = firstname.ToString().Trim();
+            string ID = firstname.Trim();
             user Nm = new user();
             foreach (var t in list)
             {

@@ -8,11 +8,10 @@ using System.Web;
 using System.Web.Mvc;
 using Calmebex.Models;
 using System.Data.Linq;
-#pragma warning disable 1591
 
 namespace Calmebex.Controllers
 {
-    public class HomeController : System.Web.Mvc.Controller
+    public class HomeController : Controller
     {
         //
         // GET: /Home/
@@ -96,7 +95,7 @@ namespace Calmebex.Controllers
             int bookedRoom = 0;
             string price = "";
             string s = fr["room_id"];
-            string[] sa= s.ToString().Trim().Split(' ');
+            string[] sa= s.Trim().Split(' ');
             re.room_id = int.Parse(sa[2]);
             string sb = fr["date_f"];
             string sc = fr["date_t"];
