@@ -96,14 +96,14 @@ namespace Calmebex.Controllers
             CalmebexDataContext bdc = new CalmebexDataContext();
             
             List<user> list = bdc.users.ToList();
-            string ID = firstname.Trim();
-            user Nm = new user();
+            string trimmedName = firstname.Trim();
+            user guest = new user();
             foreach (var t in list)
             {
-                if (t.firstname == firstname || t.firstname==ID)
+                if (t.firstname == firstname || t.firstname==trimmedName)
                 {
-                    Nm = t;
-                    return Json(Nm,JsonRequestBehavior.AllowGet);
+                    guest = t;
+                    return Json(guest,JsonRequestBehavior.AllowGet);
                 }
 
                 TempData["notice"] = "Guest doesnt exists or deleted";
@@ -129,13 +129,13 @@ namespace Calmebex.Controllers
         {
             CalmebexDataContext bdc = new CalmebexDataContext();
             List<user> list = bdc.users.ToList();
-            string ID = firstname.Trim();
-            user Nm = new user();
+            string trimmedName = firstname.Trim();
+            user guest = new user();
             foreach (var t in list)
             {
-                if (t.firstname == firstname || t.firstname == ID)
+                if (t.firstname == firstname || t.firstname == trimmedName)
                 {
-                    Nm = t;
+                    guest = t;
                     ViewBag.firstname = t.firstname;
                     ViewBag.lastname = t.lastname;
                     
@@ -148,9 +148,9 @@ namespace Calmebex.Controllers
 
             }
            
-            if (Nm.Id != 0)
+            if (guest.Id != 0)
             {
-                bdc.users.DeleteOnSubmit(Nm);
+                bdc.users.DeleteOnSubmit(guest);
             }
             bdc.SubmitChanges();
             return RedirectToAction("View_Guest");
@@ -158,22 +158,22 @@ namespace Calmebex.Controllers
         public ActionResult UpdateGuest(string firstname)
         {
             CalmebexDataContext bdc = new CalmebexDataContext();
-            user Nm = new user();
+            user guest = new user();
             List<user> list = bdc.users.ToList();
             var result = firstname.Split('|');
-            Nm.firstname = result[0];
-            Nm.lastname = result[1];
-            Nm.email = result[3];
-            Nm.address = result[4];
-            Nm.mobile = int.Parse(result[5]);
-            Nm.cnic = result[6];
-            if (Nm.firstname != null && Nm.lastname != null && Nm.email != null && Nm.address != null && Nm.cnic != null)
+            guest.firstname = result[0];
+            guest.lastname = result[1];
+            guest.email = result[3];
+            guest.address = result[4];
+            guest.mobile = int.Parse(result[5]);
+            guest.cnic = result[6];
+            if (guest.firstname != null && guest.lastname != null && guest.email != null && guest.address != null && guest.cnic != null)
             {
-                if (Nm.mobile.ToString() != null)
+                if (guest.mobile.ToString() != null)
                 {
                     foreach (var t in list)
                     {
-                        if (t.firstname == Nm.firstname)
+                        if (t.firstname == guest.firstname)
                         {
 
 

@@ -143,19 +143,19 @@ namespace Calmebex.Controllers
             {
                 TempData["notice"] = "Room is already booked.";
             }
-            foreach (Room rum in r)
+            foreach (Room room in r)
             {
-                if (rum.Id==re.room_id)
+                if (room.Id==re.room_id)
                 {
-                    price = rum.price;
+                    price = room.price;
                 }
             }
-            int billfrom = (re.date_t - re.date_f).Days;
-             if(billfrom==0)
+            int nights = (re.date_t - re.date_f).Days;
+             if(nights==0)
             {
-                billfrom = 1;
+                nights = 1;
             }
-                int bill = (billfrom) * (int.Parse(price));
+                int bill = nights * int.Parse(price);
             TempData["bill"] = "Your total bill is"+bill;
             return RedirectToAction ("book");
         }
